@@ -45,13 +45,6 @@ namespace WordCmdBarsCleanup
                         testOnly = true;
                         break;
                     case "/CleanWordAddins":
-                        // Order matters: /CleanVsta must come before /CleanWordAddins on the
-                        // command line, otherwise the help text is shown and the exit code is 1.
-                        if (vstaAddinRegex == null)
-                        {
-                            System.Console.Error.WriteLine(Help);
-                            return 1;
-                        }
                         cleanWordAddins = true;
                         break;
                     default:
@@ -69,8 +62,8 @@ namespace WordCmdBarsCleanup
             }
 
             // With no action requested at all, the help text is shown and 1 is returned; /TestOnly
-            // alone is not an action.
-            if (vstaAddinRegex == null && !uninstall && !cleanCache)
+            // alone is not an action. /CleanWordAddins requires /CleanVsta, wherever it stands.
+            if ((vstaAddinRegex == null && !uninstall && !cleanCache) || (cleanWordAddins && vstaAddinRegex == null))
             {
                 System.Console.Error.WriteLine(Help);
                 return 1;
