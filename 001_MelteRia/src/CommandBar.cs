@@ -17,6 +17,11 @@ namespace MelteRia {
             InitializeComponent();
         }
 
+        public CommandBar(string id) : this() {
+            Id = id;
+            Globals.ThisAddIn.Application.WindowSelectionChange += Application_WindowSelectionChange;
+        }
+
         /// <summary>
         /// Null or empty clears the target group, so later commands are added ungrouped. A new
         /// header creates the group in both lists; an existing one is reused.
@@ -57,12 +62,12 @@ namespace MelteRia {
         }
 
         private ListViewGroup targetGroup;
-        private Dictionary<string, int> paraStyleIndexes;
-        private Dictionary<string, int> charStyleIndexes;
-        private Dictionary<string, int> builtinIndexes;
+        private Dictionary<string, int> paraStyleIndexes = new Dictionary<string, int>();
+        private Dictionary<string, int> charStyleIndexes = new Dictionary<string, int>();
+        private Dictionary<string, int> builtinIndexes = new Dictionary<string, int>();
 
         private Color ListNormal;
-        private Color ListHighlight;
+        private Color ListHighlight = Color.LightSkyBlue;
         /// <summary>
         /// Padding added to the measured list size in GetAutoSize. It defaults to 10 x 30 on first
         /// use.
@@ -70,6 +75,7 @@ namespace MelteRia {
         private Point? Borders;
 
         public string Id { get; private set; }
+        internal int CommandCount { get { return uiCommands.Items.Count; } }
         public Microsoft.Office.Tools.CustomTaskPane Pane { get; set; }
         /// <summary>
         /// Null means the next selection change clears all highlights first. A value left by a
@@ -335,6 +341,9 @@ namespace MelteRia {
         protected override void Dispose(bool disposing) {
             if (disposing && (components != null)) {
                 components.Dispose();
+            }
+            if (disposing && Id != null) {
+                Globals.ThisAddIn.Application.WindowSelectionChange -= Application_WindowSelectionChange;
             }
             base.Dispose(disposing);
         }

@@ -73,9 +73,8 @@ namespace MelteRia
             TestHelper.DotUtils.ClearArrangeInformation();
         }
 
-        public void DocumentTemplate_Click(Office.IRibbonControl control, bool cancelDefault)
+        public void DocumentTemplate_Click(Office.IRibbonControl control, ref bool cancelDefault)
         {
-            // This only changes the local copy of the parameter, so the caller does not see it.
             cancelDefault = true;
 
             Dialog dlg = Globals.ThisAddIn.Application.Dialogs[WdWordDialog.wdDialogToolsTemplates];
