@@ -28,8 +28,10 @@ namespace Microsoft.Office.Tools
         public string Title { get; private set; }
         public MsoCTPDockPosition DockPosition { get; set; } = MsoCTPDockPosition.msoCTPDockPositionRight;
         public bool Visible { get { return window.Visible; } set { window.Visible = value; } }
-        public int Width { get { return window.Width; } set { window.Width = value; } }
-        public int Height { get { return window.Height; } set { window.Height = value; } }
+        private int width, height;
+        /// <summary>The size asked for; Mono's window keeps a minimum width of its own.</summary>
+        public int Width { get { return width; } set { window.Width = width = value; } }
+        public int Height { get { return height; } set { window.Height = height = value; } }
 
         internal void Close()
         {
