@@ -205,7 +205,10 @@ namespace WordCmdBarsCleanup
                         }
                         else
                         {
-                            Registry.CurrentUser.OpenSubKey(item.Key, true).DeleteValue(entry);
+                            using (RegistryKey valueKey = Registry.CurrentUser.OpenSubKey(item.Key, true))
+                            {
+                                valueKey.DeleteValue(entry);
+                            }
                         }
                     }
                 }
@@ -228,16 +231,23 @@ namespace WordCmdBarsCleanup
         {
             try
             {
-                string[] subkeys = Registry.CurrentUser.OpenSubKey(key).GetSubKeyNames(); // e.g. HKEY_CURRENT_USER\Software\Microsoft\VSTA\Solutions
+                string[] subkeys;
+                using (RegistryKey parentKey = Registry.CurrentUser.OpenSubKey(key))
+                {
+                    subkeys = parentKey.GetSubKeyNames(); // e.g. HKEY_CURRENT_USER\Software\Microsoft\VSTA\Solutions
+                }
                 foreach (string subkey in subkeys)
                 {
                     var subkeysToCheck = new List<string>();
                     if (searchInSubKeys)
                     {
-                        foreach (string subSubkey in Registry.CurrentUser.OpenSubKey(key + "\\" + subkey).GetSubKeyNames())
+                        using (RegistryKey packageKey = Registry.CurrentUser.OpenSubKey(key + "\\" + subkey))
                         {
-                            subkeysToCheck.Add(subkey + "\\" + subSubkey);
+                            foreach (string subSubkey in packageKey.GetSubKeyNames())
+                            {
+                                subkeysToCheck.Add(subkey + "\\" + subSubkey);
 
+                            }
                         }
                     }
                     else
@@ -246,9 +256,11 @@ namespace WordCmdBarsCleanup
                     }
                     foreach (var subkeyToCheck in subkeysToCheck)
                     {
-                        object valueObj = Registry.CurrentUser
-                            .OpenSubKey(key + "\\" + subkeyToCheck)
-                            .GetValue(entry, "xxNOTFOUNDxx");
+                        object valueObj;
+                        using (RegistryKey keyToCheck = Registry.CurrentUser.OpenSubKey(key + "\\" + subkeyToCheck))
+                        {
+                            valueObj = keyToCheck.GetValue(entry, "xxNOTFOUNDxx");
+                        }
                         string value = valueObj.ToString();
                         if (valueObj is byte[])
                         {
