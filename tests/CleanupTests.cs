@@ -65,7 +65,7 @@ namespace Tests
 
         private string Run(int exitCode, params string[] args)
         {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../002_WordCmdBarsCleanup/src/bin/Debug/net48/WordCmdBarsCleanup.exe");
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../WordCmdBarsCleanup/bin/Debug/net48/WordCmdBarsCleanup.exe");
             var start = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + string.Join("\" \"", args) + "\"");
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
