@@ -73,15 +73,15 @@ namespace WordCmdBarsCleanup
             if (uninstall)
             {
                 string manifestPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Belrofen", "WordCmdBars", "MelteRia.vsto");
-                string desinstaller = Path.Combine(Path.GetDirectoryName(manifestPath), "unins000.exe");
+                string uninstaller = Path.Combine(Path.GetDirectoryName(manifestPath), "unins000.exe");
                 // The add-in's own uninstaller runs first and is waited for, so the VSTO uninstall
                 // below sees whether the manifest is still there.
-                if (File.Exists(desinstaller))
+                if (File.Exists(uninstaller))
                 {
-                    Process desinstallerProcess = new Process();
-                    desinstallerProcess.StartInfo.FileName = desinstaller;
-                    desinstallerProcess.Start();
-                    desinstallerProcess.WaitForExit();
+                    Process uninstallerProcess = new Process();
+                    uninstallerProcess.StartInfo.FileName = uninstaller;
+                    uninstallerProcess.Start();
+                    uninstallerProcess.WaitForExit();
                 }
                 if (File.Exists(manifestPath))
                 {
@@ -120,25 +120,25 @@ namespace WordCmdBarsCleanup
                 Regex regex = new Regex("^(" + vstaAddinRegex + ")$");
 
                 CollectFromRegistry(deleteKeys, regex, "Software\\Microsoft\\VSTA\\Solutions", "ProductName", false);
-                string addinIndex1 = "Software\\Microsoft\\VSTO\\SolutionMetadata";
-                CollectFromRegistry(deleteKeys, regex, addinIndex1, "addInName", false);
+                string solutionMetadata = "Software\\Microsoft\\VSTO\\SolutionMetadata";
+                CollectFromRegistry(deleteKeys, regex, solutionMetadata, "addInName", false);
                 try
                 {
                     // Value names under SolutionMetadata are manifest paths; this matches names
                     // that end in "\Name.vsto" or "/Name.vsto".
                     Regex regexFile = new Regex(@"[\\/](" + vstaAddinRegex + @")\.vsto$");
-                    string[] valueNames = Registry.CurrentUser.OpenSubKey(addinIndex1).GetValueNames();
+                    string[] valueNames = Registry.CurrentUser.OpenSubKey(solutionMetadata).GetValueNames();
                     foreach (string value in valueNames)
                     {
                         if (!regexFile.IsMatch(value))
                         {
                             continue;
                         }
-                        if (!deleteEntries.ContainsKey(addinIndex1))
+                        if (!deleteEntries.ContainsKey(solutionMetadata))
                         {
-                            deleteEntries.Add(addinIndex1, new List<string>());
+                            deleteEntries.Add(solutionMetadata, new List<string>());
                         }
-                        deleteEntries[addinIndex1].Add(value);
+                        deleteEntries[solutionMetadata].Add(value);
                     }
                 }
                 catch { }
@@ -161,7 +161,7 @@ namespace WordCmdBarsCleanup
 
                 if (cleanWordAddins)
                 {
-                    //If just uninstalled and the user has opened a document that registered an addin, the registry key is not yet deleted. KDeleting the registry key causes errors in following loads so we delte it.
+                    //If just uninstalled and the user has opened a document that registered an addin, the registry key is not yet deleted. Keeping the registry key causes errors in following loads, so we delete it.
                     string wordAddins = "Software\\Microsoft\\Office\\Word\\Addins";
                     try
                     {
