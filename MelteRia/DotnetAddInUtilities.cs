@@ -4,7 +4,6 @@ using Microsoft.Office.Interop.Word;
 using Microsoft.Office.Core;
 using System.Runtime.InteropServices;
 using System.Reflection;
-using Microsoft.Office.Interop.Word;
 using stdole;
 using System.Windows.Forms;
 
@@ -110,22 +109,22 @@ namespace MelteRia
             // Keys are "func1", "func2", ... from the current count; there is no removal, so each
             // call gets a new key.
             string key = "func" + (Functions.Count + 1).ToString();
-            DotnetActionInfo adi = new DotnetActionInfo();
-            adi.Function = function;
-            adi.FunctionData = data;
-            Functions.Add(key, adi);
+            DotnetActionInfo info = new DotnetActionInfo();
+            info.Function = function;
+            info.FunctionData = data;
+            Functions.Add(key, info);
 
             // The caller's delegate stays here, and only the key string crosses to the other side,
             // which hands it back to Callback.
             return ((IDotnetAddInUtilities)this.Utils).AddCommandRunFunction(new Action<Object>(Callback), caption, key, image);
         }
 
-        private void Callback(object dataInner)
+        private void Callback(object key)
         {
             // An unknown key throws KeyNotFoundException; only keys created by
             // AddCommandRunFunction are expected.
-            DotnetActionInfo adi = Functions[dataInner.ToString()];
-            adi.Function.Invoke(adi.FunctionData);
+            DotnetActionInfo info = Functions[key.ToString()];
+            info.Function.Invoke(info.FunctionData);
 
         }
     }
