@@ -32,32 +32,31 @@ namespace MelteRia {
                 return targetGroup == null ? null : targetGroup.Header;
             }
             set {
-                string target = value;
-                if (string.IsNullOrEmpty(target)) {
+                if (string.IsNullOrEmpty(value)) {
                     targetGroup = null;
                     return;
                 }
 
-                ListViewGroup traverse = null;
+                ListViewGroup newTargetGroup = null;
                 foreach (ListViewGroup group in uiCommands.Groups) {
-                    if (group.Header == target) {
-                        traverse = group;
+                    if (group.Header == value) {
+                        newTargetGroup = group;
                         break;
                     }
                 }
-                if (traverse == null) {
+                if (newTargetGroup == null) {
                     // Groups MUST be set before any items are added!
                     if (uiCommands.Groups.Count == 0 && uiCommands.Items.Count > 0) {
                         throw new InvalidOperationException("Group must be set before commands are added!");
                     }
-                    traverse = new ListViewGroup(target);
+                    newTargetGroup = new ListViewGroup(value);
                     // The name is the key AddCommand uses to find the matching group in the clone.
-                    traverse.Name = target;
-                    this.uiCommands.Groups.Add(traverse);
-                    this.uiCommandsClone.Groups.Add(target, target);
+                    newTargetGroup.Name = value;
+                    this.uiCommands.Groups.Add(newTargetGroup);
+                    this.uiCommandsClone.Groups.Add(value, value);
                 }
 
-                this.targetGroup = traverse;
+                this.targetGroup = newTargetGroup;
             }
         }
 
@@ -182,12 +181,12 @@ namespace MelteRia {
             info.FunctionData = data;
             return newItem;
         }
-        internal ListViewItem AddCommand(CommandBarActionType action, string param1, string caption, string image, string param2) {
+        internal ListViewItem AddCommand(CommandBarActionType action, string parameter, string caption, string image, string argument) {
             ListViewItem newItem = new ListViewItem();
             CommandBarActionInfo info = new CommandBarActionInfo();
             info.Action = action;
-            info.ActionParam = param1;
-            info.Argument1 = param2;
+            info.ActionParam = parameter;
+            info.Argument1 = argument;
             newItem.Tag = info;
 
             newItem.Text = caption;
@@ -214,21 +213,20 @@ namespace MelteRia {
             cloneItem.Group = (this.targetGroup == null ? null : this.uiCommandsClone.Groups[this.targetGroup.Name]);
             this.uiCommandsClone.Items.Add(cloneItem);
 
-            ListViewItem added = this.uiCommands.Items.Add(newItem);
-            int index = added.Index;
+            int index = this.uiCommands.Items.Add(newItem).Index;
             if (action == CommandBarActionType.ApplyCharStyle) {
-                // param1 is a dictionary key here, so style and built-in commands need a non-null
+                // parameter is a dictionary key here, so style and built-in commands need a non-null
                 // parameter. A repeated key keeps the first index.
-                if (!this.charStyleIndexes.ContainsKey(param1)) {
-                    this.charStyleIndexes.Add(param1, index);
+                if (!this.charStyleIndexes.ContainsKey(parameter)) {
+                    this.charStyleIndexes.Add(parameter, index);
                 }
             } else if (action == CommandBarActionType.ApplyParaStyle) {
-                if (!this.paraStyleIndexes.ContainsKey(param1)) {
-                    this.paraStyleIndexes.Add(param1, index);
+                if (!this.paraStyleIndexes.ContainsKey(parameter)) {
+                    this.paraStyleIndexes.Add(parameter, index);
                 }
             } else if (action == CommandBarActionType.BuiltIn) {
-                if (!this.builtinIndexes.ContainsKey(param1)) {
-                    this.builtinIndexes.Add(param1, index);
+                if (!this.builtinIndexes.ContainsKey(parameter)) {
+                    this.builtinIndexes.Add(parameter, index);
                 }
             }
             return newItem;
@@ -253,7 +251,7 @@ namespace MelteRia {
                     break;
                 case CommandBarActionType.Macro:
                     try {
-                        // Argument1 is the param2 given to AddCommand.
+                        // Argument1 is the argument given to AddCommand.
                         if (info.Argument1 == null) {
                             Globals.ThisAddIn.Application.Run(info.ActionParam);
                         } else {
@@ -306,8 +304,8 @@ namespace MelteRia {
         /// content column 120 and scrollbar 17 give a width of 142, so 152 is returned.
         /// </summary>
         internal Point GetAutoSize() {
-            int lastPos1 = 0;
-            int lastPos2 = 1;
+            int lastPosAtTop = 0;
+            int lastPosAtEnd = 1;
             int last = this.uiCommands.Items.Count - 1;
 
             if (this.Borders == null) {
@@ -317,16 +315,16 @@ namespace MelteRia {
             this.uiCommandsClone.Width = 40;
             this.uiCommandsClone.Height = 40;
             // The starting values 0 and 1 differ, so the loop always runs at least once.
-            while (lastPos1 != lastPos2) {
+            while (lastPosAtTop != lastPosAtEnd) {
                 this.uiCommandsClone.Height = this.uiCommandsClone.Height + 10;
 
                 // The last item's Y is read scrolled to the top and again scrolled to it. Equal
                 // values mean everything fits without scrolling.
                 this.uiCommandsClone.Items[0].EnsureVisible();
-                lastPos1 = this.uiCommandsClone.Items[last].Position.Y;
+                lastPosAtTop = this.uiCommandsClone.Items[last].Position.Y;
 
                 this.uiCommandsClone.Items[last].EnsureVisible();
-                lastPos2 = this.uiCommandsClone.Items[last].Position.Y;
+                lastPosAtEnd = this.uiCommandsClone.Items[last].Position.Y;
             }
             this.uiCommandsClone.Height += SystemInformation.HorizontalScrollBarHeight; // Compensates whole-text-not-shown
             this.uiCommandsClone.Columns[0].AutoResize(ColumnHeaderAutoResizeStyle.ColumnContent);
